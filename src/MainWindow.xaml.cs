@@ -1,0 +1,1500 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Cache;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Forms;
+using System.Windows.Input;
+using IWshRuntimeLibrary;
+using JalleLor.Properties;
+using JalleLor.Utils;
+using Application = System.Windows.Application;
+using ContextMenu = System.Windows.Controls.ContextMenu;
+using File = System.IO.File;
+using FolderBrowserDialog = System.Windows.Forms.FolderBrowserDialog;
+using HttpWebRequest = System.Net.HttpWebRequest;
+using HttpWebResponse = System.Net.HttpWebResponse;
+using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
+
+namespace JalleLor
+{
+    public partial class MainWindow : Window
+    {
+        private delegate void MakeLoadTextIndicator(string text);
+
+        private delegate void UpdateProgress(int percent, long bytesReceived, long totalBytesReceive);
+
+        private int _count;
+        private int _length;
+        private string _gPath;
+        private string _pListUri;
+        private string _pListDel;
+        private Queue<PatchFileInfo> patchQueue = new Queue<PatchFileInfo>();
+        public bool anyDownloads = false;
+        private long totalBytes = (long) 0;
+        private long currentBytes = (long) 0;
+        private long currentFileBytes = (long) 0;
+        public long currentBytes2 = (long) 0;
+        public long currentFileBytes2 = (long) 0;
+        private string tempPath = Path.GetTempFileName();
+        public Stopwatch sw = new Stopwatch();
+
+        private NotifyIcon TrayIcon;
+        private ContextMenu TrayMenu;
+
+
+        [DllImport("user32.dll", EntryPoint = "SendMessage")]
+        private static extern IntPtr SendMessage(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
+
+        private const UInt32 WmKeydown = 0x0100;
+        private const UInt32 WmKeyup = 0x0101;
+        private const UInt32 WmChar = 0x0102;
+        private const Int32 VkReturn = 0x0D;
+        private const Int32 VkTab = 0x09;
+
+        public MainWindow()
+        {
+            InitializeComponent();
+            tblVersion.Text = string.Empty;
+            tblOnline.Text = string.Empty;
+            if(!Directory.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Teldadex")))
+            {
+                Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Teldadex"));
+            }
+
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            ToMyDirectory();
+
+            if(!Settings.Default.isShadowlands)
+            {
+                SetWotlkGame();
+            }
+            else
+            {
+                SetShadowladnsGame();
+            }
+
+            string mver = GetMyVersion();
+            tblVersion.Text = "(Launcher ver. " + mver + ")";
+
+            
+
+            //Запускаем трэй
+            CreateTrayIcon();
+            //запуск монитора онлайн
+            StartOnlineMonitor();
+            //Загружаем новости
+            news_box.SetNews(LauncherConfigs.launcherNewsFileUrl);
+            //Проверка наличия HD моделей
+            if(File.Exists(SetPath("patch-ruRU-7.mpq.HD")))
+            {
+                btnHDmodelsDisable.Visibility = Visibility.Hidden;
+                btnHDmodelsEnable.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                btnHDmodelsDisable.Visibility = Visibility.Visible;
+                btnHDmodelsEnable.Visibility = Visibility.Hidden;
+            }
+
+
+            LoadSettings();
+            
+
+            if(shadowlandsGame.IsDefault)
+            {
+                FileSync();
+            }
+
+            if(Wotlk_Game.IsDefault)
+            {
+                FileSyncWotlk();
+            }
+        }
+
+        private void LoadSettings()
+        {
+            tblGamePath.Text = Settings.Default.gameFolder;
+            tblGamePathWotlk.Text = Settings.Default.gameFolderWotlk;
+            tblLauncherPath.Text = AppDomain.CurrentDomain.BaseDirectory;
+        }
+
+        private void FileSyncWotlk()
+        {
+            if(Settings.Default.DisableHashFilesVerification)
+            {
+                SetReadyMode("Проверка хеша файлов отключена");
+                if(Settings.Default.gameFolderWotlk != null && !Settings.Default.gameFolderWotlk.Equals("Не задано"))
+                {
+                    _gPath = Settings.Default.gameFolderWotlk;
+                    var cachePath = Path.Combine(Settings.Default.gameFolderWotlk,"Cache");
+                    try
+                    {
+                        Directory.Delete(cachePath, true);
+                    }
+                    catch {}
+                }
+                return;
+            }
+
+            var needToCheckFiles = false;
+
+            if(Settings.Default.gameFolderWotlk == null || Settings.Default.gameFolderWotlk.Equals("Не задано"))
+            {
+                    
+                    
+                if(IsDirectoryAcceptable(AppDomain.CurrentDomain.BaseDirectory))
+                {
+                    Settings.Default.gameFolderWotlk = AppDomain.CurrentDomain.BaseDirectory;
+                    Settings.Default.Save();
+                    tblGamePathWotlk.Text = Settings.Default.gameFolderWotlk;
+                    needToCheckFiles = true;
+                }
+            }
+            else
+            {
+                needToCheckFiles =  IsDirectoryAcceptable(Settings.Default.gameFolderWotlk);
+                
+            }
+
+            if(needToCheckFiles)
+            {
+                SetReadyMode("Проверка файлов...");
+                UpdateClient(Settings.Default.gameFolderWotlk);
+            }
+
+            video_box.Visibility = Visibility.Visible;
+        }
+
+        private void FileSync()
+        {
+            if(Settings.Default.DisableHashFilesVerification)
+            {
+                SetReadyMode("Проверка хеша файлов отключена");
+                if(Settings.Default.gameFolder != null && !Settings.Default.gameFolder.Equals("Не задано"))
+                {
+                    _gPath = Settings.Default.gameFolder;
+                    var cachePath = Path.Combine(Settings.Default.gameFolder,"Cache");
+                    try
+                    {
+                        Directory.Delete(cachePath, true);
+                    }
+                    catch {}
+                }
+                return;
+            }
+
+            var needToCheckFiles = false;
+
+            if(Settings.Default.gameFolder == null || Settings.Default.gameFolder.Equals("Не задано"))
+            {
+                    
+                    
+                if(IsDirectoryAcceptableShadowlands(AppDomain.CurrentDomain.BaseDirectory))
+                {
+                    Settings.Default.gameFolder = AppDomain.CurrentDomain.BaseDirectory;
+                    Settings.Default.Save();
+                    tblGamePath.Text = Settings.Default.gameFolder;
+                    needToCheckFiles = true;
+                }
+            }
+            else
+            {
+                needToCheckFiles =  IsDirectoryAcceptableShadowlands(Settings.Default.gameFolder);
+                
+            }
+
+            if(needToCheckFiles)
+            {
+                SetReadyMode("Проверка файлов...");
+                UpdateClient(Settings.Default.gameFolder);
+            }
+
+            video_box.Visibility = Visibility.Visible;
+        }
+
+        private bool IsDirectoryAcceptable(string path)
+        {
+            if(File.Exists(Path.Combine(path,"\\Data\\ruRU\\realmlist.wtf")))
+            {
+                return true;
+            }
+
+            if(File.Exists(Path.Combine(path,"Wow.exe")))
+            {
+                return true;
+            }
+            return false;
+        }
+
+        private bool IsDirectoryAcceptableShadowlands(string path)
+        {
+            if(Directory.Exists(Path.Combine(path,"_retail_")))
+            {
+                return true;
+            }
+            return false;
+        }
+
+        private void ShowFolderDialogWotlk()
+        {
+            var dlg = new FolderBrowserDialog
+            {
+                Description = "Выберите папку с клиентом игры", RootFolder = Environment.SpecialFolder.MyComputer,
+                ShowNewFolderButton = false
+            };
+            if(dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            {
+                if(IsDirectoryAcceptable(dlg.SelectedPath.ToString()))
+                {
+                    var choosenPath = dlg.SelectedPath.ToString();
+
+                    Settings.Default.gameFolderWotlk = choosenPath;
+                    Settings.Default.Save();
+
+                    CreateShortcut(Process.GetCurrentProcess().MainModule.FileName,choosenPath);
+
+                    LoadSettings();
+                    FileSyncWotlk();
+                }
+                else
+                {
+                    var r = System.Windows.MessageBox.Show(
+                        "Пожалуйста выберите корректную папку с игрой!\n\nПовторить попытку выбора?", "Ошибка выбора папки",
+                        MessageBoxButton.YesNo, MessageBoxImage.Question);
+                    TryToFindFolderWotlk(r);
+                }
+            }
+        }
+
+        private void ShowFolderDialog()
+        {
+            var dlg = new FolderBrowserDialog
+            {
+                Description = "Выберите папку с клиентом игры", RootFolder = Environment.SpecialFolder.MyComputer,
+                ShowNewFolderButton = false
+            };
+            if(dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            {
+                if(IsDirectoryAcceptableShadowlands(dlg.SelectedPath.ToString()))
+                {
+                    var choosenPath = dlg.SelectedPath.ToString();
+
+                    Settings.Default.gameFolder = choosenPath;
+                    Settings.Default.Save();
+
+                    CreateShortcut(Process.GetCurrentProcess().MainModule.FileName,choosenPath);
+
+                    LoadSettings();
+                    FileSync();
+                }
+                else
+                {
+                    var r = System.Windows.MessageBox.Show(
+                        "Пожалуйста выберите корректную папку с игрой!\n\nПовторить попытку выбора?", "Ошибка выбора папки",
+                        MessageBoxButton.YesNo, MessageBoxImage.Question);
+                    TryToFindFolderSL(r);
+                }
+            }
+        }
+
+        private void ToMyDirectory()
+        {
+            var mPath = string.Format("{0}\\Teldadex\\{1}", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), LauncherConfigs.launcherExe);
+            
+            var needToCopyMySelf = true;
+
+            if(Process.GetCurrentProcess().MainModule.FileName == mPath)
+            {
+                needToCopyMySelf = false;
+            }
+
+            if(needToCopyMySelf)
+            {
+                App.ReleaseMutex();
+                try
+                {
+                    if(File.Exists(mPath))
+                    {
+                        File.SetAttributes(mPath, FileAttributes.Normal);
+                    }
+                    File.Copy(Process.GetCurrentProcess().MainModule.FileName, mPath, true);
+                
+                   
+                }
+                catch (Exception ex)
+                {
+                    System.Windows.MessageBox.Show(ex.ToString(), "Ошибка копирования", MessageBoxButton.OK,
+                        MessageBoxImage.Hand);
+                    needToCopyMySelf = false;
+                }
+
+                CreateShortcut(mPath);
+                Process.Start(mPath);
+                DeleteMySelf();
+                Environment.Exit(0);
+            }
+        }
+
+        private void TryToFindFolderSL(MessageBoxResult retryResult)
+        {
+            if(retryResult != MessageBoxResult.Yes)
+                return;
+
+            ShowFolderDialog();
+        }
+
+        private void TryToFindFolderWotlk(MessageBoxResult retryResult)
+        {
+            if(retryResult != MessageBoxResult.Yes)
+                return;
+
+            ShowFolderDialogWotlk();
+        }
+
+        private void DeleteMySelf()
+        {
+            Process.Start(new ProcessStartInfo
+            {                 
+                Arguments = "/C choice /C Y /N /D Y /T 2 & Del \"" + Process.GetCurrentProcess().MainModule.FileName + "\"",
+                WindowStyle = ProcessWindowStyle.Hidden,
+                CreateNoWindow = true,
+                FileName = "cmd.exe"
+            });
+            Environment.Exit(0);
+        }
+
+        private void UpdateClient(string gPath)
+        {
+            _gPath = gPath;
+            if(!Settings.Default.isShadowlands)
+            {
+                _pListUri = LauncherConfigs.PatchDownloadURL_wotlk;
+                _pListDel = LauncherConfigs.PatchToDelete_wotlk;
+                var realmPath = Path.Combine(gPath,"Data\\ruRU\\realmlist.wtf");
+                
+
+                var cachePath = Path.Combine(gPath,"Cache");
+                try
+                {
+                    Directory.Delete(cachePath,true);
+                }
+                catch(Exception)
+                {
+                }
+                
+                try
+                {
+                    var z = Utils.Utils.GetHTTP(LauncherConfigs.realmlistURL_wotlk);
+
+                    if(File.Exists(realmPath))
+                    {
+                        var rFileAttributes = File.GetAttributes(realmPath);
+                        if((rFileAttributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
+                        {
+
+                            rFileAttributes = Utils.Utils.RemoveAttribute(rFileAttributes, FileAttributes.ReadOnly);
+                            File.SetAttributes(realmPath, rFileAttributes);
+                        }
+                        
+                        var sw = new StreamWriter(realmPath);
+                        sw.WriteLine(z);
+                            
+                        sw.Flush();
+                        sw.Close();
+                    }
+                    
+
+                    DeleteOldPatches();
+                    AutoUpdate();
+                }
+                catch(Exception ex)
+                {
+
+                    System.Windows.MessageBox.Show(ex.Message + "\n\n" + ex.InnerException, ex.Source);
+                    if(shadowlandsGame.IsDefault)
+                    {
+                        ShowFolderDialog();
+                    }
+                    else if(Wotlk_Game.IsDefault)
+                    {
+                        ShowFolderDialogWotlk();
+                    }
+                }
+            }
+            else
+            {
+               _pListUri = LauncherConfigs.PatchDownloadURL_shadowlands;
+               _pListDel = LauncherConfigs.PatchToDelete_shadowlands;
+
+               var configPath = Path.Combine(gPath,"_retail_\\WTF\\Config.WTF");
+               
+
+                var cachePath = Path.Combine(gPath,"_retail_\\Cache");
+                try
+                {
+                    Directory.Delete(cachePath,true);
+                }
+                catch(Exception)
+                {
+                }
+                
+                try
+                {
+                    
+
+                    if(!File.Exists(configPath))
+                    {
+                        InstallConfigShadowlands();
+                    }
+                    else
+                    {
+                        var s = File.ReadLines(configPath).Skip(0).Take(1).ToArray();
+
+                        if(!s.Contains("SET portal \"logon.teldadex.example\""))
+                        {
+                            InstallConfigShadowlands();
+                        }
+                    }
+                    DeleteOldPatches();
+                    AutoUpdate();
+                }
+                catch(Exception ex)
+                {
+
+                    System.Windows.MessageBox.Show(ex.Message + "\n\n" + ex.InnerException, ex.Source);
+                    if(shadowlandsGame.IsDefault)
+                    {
+                        ShowFolderDialog();
+                    }
+                    else if(Wotlk_Game.IsDefault)
+                    {
+                        ShowFolderDialogWotlk();
+                    }
+                }
+            }  
+        }
+
+        public void InstallConfigShadowlands()
+        {
+            var configPath = Path.Combine(Settings.Default.gameFolder,"_retail_\\WTF\\Config.WTF");
+            if(!File.Exists(configPath))
+            {
+                var sw = new StreamWriter(configPath);
+                sw.WriteLine("SET portal \"logon.teldadex.example\"");
+                sw.WriteLine("SET textLocale \"ruRU\"");
+                sw.WriteLine("SET audioLocale \"ruRU\"");
+                sw.Close();
+
+            }
+            else
+            {
+                var s = File.ReadLines(configPath).Skip(0).Take(1).ToArray();
+                
+
+                if(!s.Contains("SET portal \"logon.teldadex.example\""))
+                {
+                    File.SetAttributes(configPath,FileAttributes.Normal);
+                    var sw = new StreamWriter(configPath);
+                
+                    sw.WriteLine("SET portal \"logon.teldadex.example\"");
+                    sw.WriteLine("SET textLocale \"ruRU\"");
+                    sw.WriteLine("SET audioLocale \"ruRU\"");
+                
+                    sw.Close();
+                }
+                else if(s[0] != "SET portal \"logon.teldadex.example\"")
+                {
+                    File.SetAttributes(configPath,FileAttributes.Normal);
+                    var sw = new StreamWriter(configPath);
+                
+                    sw.WriteLine("SET portal \"logon.teldadex.example\"");
+                    sw.WriteLine("SET textLocale \"ruRU\"");
+                    sw.WriteLine("SET audioLocale \"ruRU\"");
+                
+                    sw.Close();
+                }
+            }
+        }
+
+        private void DeleteOldPatches()
+        {
+            var r = Utils.Utils.GetHTTPStreamReader(_pListDel);
+
+            while(r.ReadLine() is String line)
+            {
+                try
+                {
+                    var fPah = SetPath(line);
+                    File.Delete(fPah);
+                }
+                catch(Exception)
+                {
+                }
+            }
+        }
+
+        private string SetPath(string item)
+        {
+            var gP = Settings.Default.gameFolderWotlk;
+            var gS = Settings.Default.gameFolder;
+            var root = gP;
+            string path;
+            if(item.ToLower().Contains(".mpq") && item.Contains("-ruRU-"))
+                path = string.Format("{0}\\Data\\ruRU\\{1}", gP, item);
+            else
+                path = string.Format("{0}\\Data\\{1}", gP, item);
+            
+
+            if(!Settings.Default.isShadowlands)
+            {
+                if(item.ToLower().Contains(".exe"))
+                {
+                    path = string.Format("{0}\\{1}", gP, item);
+                }
+            }
+            else
+            {
+                if(item.ToLower().Contains("wow.exe"))
+                {
+                    path = string.Format("{0}\\_retail_\\{1}", gS, item);
+                    root = gS;
+                }
+                else if(item.ToLower().Contains("arctium wow client launcher.exe"))
+                {
+                    path = string.Format("{0}\\{1}", gP, item);
+                }
+            }
+
+            if(!IsInsideFolder(path, string.Format("{0}\\", root)))
+            {
+                throw new InvalidDataException("Недопустимый путь файла: " + item);
+            }
+
+            return path;
+        }
+
+        private static bool IsInsideFolder(string path, string baseFolder)
+        {
+            var fullBase = Path.GetFullPath(baseFolder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            var fullPath = Path.GetFullPath(path);
+            return fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase);
+        }
+
+        private void AutoUpdate()
+        {
+            var mv = Utils.Utils.GetHTTP(LauncherConfigs.launcherVersionUrl);
+            var asmVersion = GetMyVersion();
+            tblVersion.Text = "(Launcher ver. " + asmVersion + ")";
+
+            SetReadyMode(null);
+            if(mv.Contains(asmVersion))
+            {
+                if(LauncherConfigs.PatchDownloadURL_wotlk != string.Empty)
+                {
+                    var bw = new BackgroundWorker();
+                    bw.DoWork += startDownloadBackgroundWorker_DoWork;
+                    SetDownloadStatus("Инициализация...");
+                    _count = 0;
+                    bw.RunWorkerAsync();
+                }
+            }
+            else
+            {
+                var dr = System.Windows.MessageBox.Show("Доступна новая версия лаунчера. Обновить сейчас?", "Обновление", MessageBoxButton.YesNo,
+                    MessageBoxImage.Question);
+            if(dr == MessageBoxResult.Yes)
+            {
+                StartUpdate();
+            } 
+            }
+            
+        }
+
+        private string GetMyVersion()
+        {
+            return System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
+        }
+
+        private void StartUpdate()
+        {
+            App.ReleaseMutex();
+            var fn = string.Format("LTeldadex-Update[{0}].exe", DateTime.Now.Second);
+            var targetPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fn);
+            using(var client = new WebClient
+            {
+                Proxy = null
+            })
+            {
+                client.Headers.Add(HttpRequestHeader.UserAgent, "Teldadex Launcher Updater");
+                client
+                    .DownloadFileCompleted += delegate(object sender, AsyncCompletedEventArgs e)
+                    {
+                        Process.Start(targetPath,
+                            "\"" + Process.GetCurrentProcess().MainModule.FileName + "\"");
+                        Environment.Exit(0);
+                    };
+                client.DownloadFileAsync(new Uri(LauncherConfigs.launcherUrl), targetPath);
+            }
+        }
+
+        private void startDownloadBackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
+        {
+            var cl = new WebClient();
+            cl.DownloadFileCompleted += client_DownloadFileCompleted;
+            cl.DownloadFileAsync(new Uri(_pListUri), tempPath);
+            sw.Start();
+        }
+
+        private void client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
+        {
+            _length = File.ReadAllLines(tempPath).Length;
+            using(var reader = new StreamReader(tempPath))
+            {
+                while(reader.ReadLine() is String line)
+                {
+                    try
+                    {
+                        var ex = line.Split(char.Parse("#"));
+                        var dir = SetPath(ex[1]);
+
+                        if(File.Exists(dir + ".HD"))
+                            continue;
+
+                        Dispatcher.Invoke(() =>
+                        {
+                            SetDownloadStatus("Проверка файла: " + ex[1]);
+                        });
+
+                        var needDlFile = true;
+                        if(File.Exists(dir))
+                        {
+                            using(var f = new FileStream(dir, FileMode.Open, FileAccess.Read, FileShare.Read))
+                            {
+                                var md5 = new MD5CryptoServiceProvider();
+                                var retVal = md5.ComputeHash(f);
+                                f.Close();
+                                var sb = new StringBuilder();
+                                foreach(var t in retVal)
+                                {
+                                    sb.Append(t.ToString(("X2")));
+                                }
+
+                                if(ex[2] == sb.ToString())
+                                {
+                                    needDlFile = false;
+                                    _count++;
+                                }
+                            }
+                        }
+
+                        if(needDlFile)
+                        {
+                            var f = new PatchFileInfo(ex[0].Split(char.Parse("Ø"))[0],
+                                dir, ex[1], Convert.ToInt64(ex[3]), ex[2]);
+                            patchQueue.Enqueue(f);
+
+                            totalBytes += Convert.ToInt64(ex[3]);
+                        }
+                    }
+                    catch(Exception ex)
+                    {
+                        System.Windows.MessageBox.Show("Link: " + line + "\r\n " + ex, "Ошибка проверки файла!");
+                    }
+                }
+            }
+
+
+            while(patchQueue.Count != 0)
+            {
+                sw.Start();
+                anyDownloads = true;
+                var pfi = patchQueue.Dequeue();
+
+                long fileSize = 0;
+                var appending = false;
+                var fileName = string.Format("{0}.{1}.upd", pfi.File, pfi.Md5Hash);
+
+                HttpWebResponse response;
+                HttpWebRequest reqFTP;
+
+                while(true)
+                {
+                    Dispatcher.Invoke(() =>
+                    {
+                        DownloadCompleted(true, pfi.FileName);
+                    });
+
+                    fileSize = 0;
+
+                    appending = false;
+                    reqFTP = (HttpWebRequest) WebRequest.Create(pfi.Url);
+                    reqFTP.UserAgent = LauncherConfigs.userAgent;
+                    reqFTP.CookieContainer = new CookieContainer();
+                    if(File.Exists(fileName))
+                    {
+                        var file = new FileInfo(fileName);
+                        fileSize = file.Length;
+                        currentFileBytes += fileSize;
+                        currentBytes += fileSize;
+                        reqFTP.AddRange((int) fileSize);
+                        appending = true;
+                    }
+
+                    response = null;
+                    try
+                    {
+                        response = (HttpWebResponse) reqFTP.GetResponse();
+                        break;
+                    }
+                    catch(WebException ex)
+                    {
+                        var resp = (HttpWebResponse) ex.Response;
+                        if(resp.StatusCode == HttpStatusCode.RequestedRangeNotSatisfiable)
+                        {
+                            Dispatcher.Invoke(() => { SetDownloadStatus("Ошибка дозагрузки файла: " + pfi.FileName + ". Повтор..."); });
+                            currentFileBytes -= fileSize;
+                            currentBytes -= fileSize;
+                            try
+                            {
+                                File.SetAttributes(fileName, FileAttributes.Normal);
+                                File.Delete(fileName);
+                            }
+                            catch(Exception exc)
+                            {
+                                Dispatcher.Invoke(() => { SetDownloadStatus("Не могу удалить часть файла: " + pfi.FileName); });
+                                System.Windows.MessageBox.Show(exc.ToString(), "Ошибка удаления части файла!");
+                            }
+                            continue;
+                        }
+                        throw;
+                    }
+                }
+
+                var responseStream = response.GetResponseStream();
+
+
+                using(var fileStream = appending
+                    ? new FileStream(fileName, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)
+                    : new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
+                {
+                    var byteBuffer = new byte[1024 * 4];
+                    int bytesReceived;
+
+                    while((bytesReceived = responseStream.Read(byteBuffer, 0, byteBuffer.Length)) != 0)
+                    {
+
+                        fileStream.Write(byteBuffer, 0, bytesReceived);
+
+                        try
+                        {
+                            Dispatcher.Invoke(() => { UpdateProgressbar(0, bytesReceived, pfi.FileBytes); });
+
+                            if(Settings.Default.downloadSpeedLimit > 0)
+                            {
+                                if(currentFileBytes2 * 1000 / sw.Elapsed.TotalMilliseconds > Settings.Default.downloadSpeedLimit)
+                                {
+                                    int delay = (int) ((currentFileBytes2 * 1000 / Settings.Default.downloadSpeedLimit) - sw.Elapsed.TotalMilliseconds);
+
+                                    if(delay > 1)
+                                    {
+                                        try
+                                        {
+                                            Thread.Sleep(delay);
+                                        }
+                                        catch(ThreadAbortException)
+                                        {
+                                            //Do nothing
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                        catch(Exception)
+                        {
+                        }
+                    }
+
+                    fileStream.Close();
+                }
+                _count++;
+                try
+                {
+                    if(File.Exists(pfi.File))
+                    {
+                        File.SetAttributes(pfi.File, FileAttributes.Normal);
+                        File.Delete(pfi.File);
+                    }
+                }
+                catch(Exception exc)
+                {
+                    Dispatcher.Invoke(() => { SetDownloadStatus("Файл " + pfi.FileName + " скачан. Не могу удалить старый файл!"); });
+                    System.Windows.MessageBox.Show(exc.ToString(), "Ошибка удаления старого файла!");
+                }
+
+                File.Move(fileName, pfi.File);
+                currentFileBytes = 0;
+                currentFileBytes2 = 0;
+            }
+
+            Dispatcher.Invoke(() =>
+            {
+                DownloadCompleted(false);
+            });
+
+            anyDownloads = false;
+            
+            sw.Stop();
+            sw.Reset();
+
+            // Delete UPD files
+
+            var _dir = new System.IO.DirectoryInfo(_gPath);
+            
+            _dir.GetFiles("*.upd", SearchOption.AllDirectories).ToList().ForEach(file => System.IO.File.SetAttributes(file.FullName, FileAttributes.Normal));
+            _dir.GetFiles("*.upd", SearchOption.AllDirectories).ToList().ForEach(file => file.Delete());
+        }
+
+        private void UpdateProgressbar(int percent, long bytesReceived, long totalBytesToReceive)
+        {
+            currentBytes += bytesReceived;
+            currentBytes2 += bytesReceived;
+            currentFileBytes += bytesReceived;
+            currentFileBytes2 += bytesReceived;
+            var percentage = Convert.ToInt16((Convert.ToDouble(double.Parse(currentBytes.ToString(CultureInfo.InvariantCulture))) / 1024 / 1024) / (Convert.ToDouble(double.Parse(totalBytes.ToString(CultureInfo.InvariantCulture))) / 1024 / 1024 / 100));
+
+            percent = Convert.ToInt16((Convert.ToDouble(double.Parse(currentFileBytes.ToString(CultureInfo.InvariantCulture))) / 1024 / 1024) / (Convert.ToDouble(double.Parse(totalBytesToReceive.ToString(CultureInfo.InvariantCulture))) / 1024 / 1024 / 100));
+            progress_file.Value = percent;
+            var speed = (long)(Convert.ToDouble(double.Parse(currentBytes2.ToString(CultureInfo.InvariantCulture))) / sw.Elapsed.TotalSeconds);
+
+            var loadedStr = Utils.Utils.GetSize(currentBytes);
+            var totalStr = Utils.Utils.GetSize(totalBytes);
+            var speedStr = Utils.Utils.GetSize(speed);
+
+            var text = "Загружено (" + _count + "/" + _length + ") : " + loadedStr + "  /  " + totalStr;
+
+
+            var seconds = Convert.ToDouble((totalBytes - (currentBytes - currentBytes2))) / 1024 / ((Convert.ToDouble(currentBytes2) / 1024 / sw.Elapsed.TotalSeconds));
+            var percent2 = Convert.ToDouble(currentBytes2) / 1024 / ((Convert.ToDouble(currentBytes2) / 1024 / sw.Elapsed.TotalSeconds));
+            
+            tblDownloadProgress.Text = text + " (" + speedStr + "/с)";
+        }
+
+        private void DownloadCompleted(bool visible, string fileName = null)
+        {
+            if(visible)
+            {
+                if(fileName != null)
+                {
+                    SetDownloadStatus("Загрузка файла: " + fileName);
+
+                }
+                else
+                {
+                    SetDownloadStatus("Идет обновление...");
+                }
+            }
+            else
+            {
+                SetReadyMode("Игра обновлена");
+            }
+        }
+
+        private void StartOnlineMonitor()
+        {
+            new Thread(() =>
+            {
+                while(true)
+                {
+                    Dispatcher.Invoke(LoadOnline);
+                    Thread.Sleep(30000);
+                }
+                // ReSharper disable once FunctionNeverReturns
+            })
+            { IsBackground = true }.Start();
+        }
+
+        private void LoadOnline()
+        {
+            try
+            {
+                var z = Utils.Utils.GetHTTP(LauncherConfigs.GeneralOnlineURL);
+                if (z.Contains("online"))
+                {
+                    tblOnline.Text = "В игре: "+ (Utils.Utils.Between(z, "online\":", "}"));
+                }
+                else
+                {
+                    throw new Exception("No online data");
+                }
+                
+            }
+            catch(Exception)
+            {
+                tblOnline.Text = "В игре: неизвестно";
+            }
+
+        }
+
+        public void DPatches()
+        { 
+            _length = File.ReadAllLines(tempPath).Length;
+             
+            using (StreamReader reader = new StreamReader(tempPath))
+            {
+                while(reader.ReadLine() is String line)
+                {
+                    var ex = line.Split(char.Parse("#"));
+                    try
+                    {
+                        var dir = SetPath(ex[1]);
+                        File.Delete(dir);
+                    }
+                    catch
+                    {
+                    }
+                }
+                System.Windows.MessageBox.Show("Все файлы успешно удалены", "Удаление файлов", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                if(Wotlk_Game.IsDefault)
+                {
+                    SetNoClientPathModeWotlk();
+                }
+                else if(shadowlandsGame.IsDefault)
+                {
+                    SetNoClientPathMode();
+                }
+            }
+        }
+
+        private void Play()
+        {
+            string gameFolderWotlk = Settings.Default.gameFolder;
+            string gameFolder = Settings.Default.gameFolderWotlk;
+
+            if(shadowlandsGame.IsDefault)
+            {
+                try
+                {
+                    if(!CanDoIt())
+                        return;
+                    //Start Shadowlands
+                    Process.Start(String.Format("{0}\\{1}", gameFolderWotlk, LauncherConfigs.shadowlandsExe));
+                }
+                catch(Exception ex)
+                {
+                    System.Windows.MessageBox.Show(ex.Message);
+                    if(ex.Message.Equals("Не удается найти указанный файл"))
+                        ShowFolderDialog();
+                }
+            }
+            else if(Wotlk_Game.IsDefault)
+            {
+                try
+                {
+                    if(!CanDoIt())
+                        return;
+
+                    //Start wrath of lich king
+                    Process.Start(String.Format("{0}\\{1}", gameFolder, LauncherConfigs.wotlkExe));
+
+                }
+                catch(Exception ex)
+                {
+                    System.Windows.MessageBox.Show(ex.Message);
+                    if(ex.Message.Equals("Не удается найти указанный файл"))
+                        ShowFolderDialogWotlk();
+                }
+                
+            }
+            
+
+        }
+
+        private void SetNoClientPathModeWotlk()
+        {
+            gStartGameWotlk.Visibility = Visibility.Hidden;
+            gBackgroundImageWotlk.Visibility = Visibility.Visible;
+            gNoClientPathWotlk.Visibility = Visibility.Visible;
+            gDownloadProgressWotlk.Visibility = Visibility.Hidden;
+
+            Settings.Default.gameFolderWotlk = "Не задано";
+            LoadSettings();
+        }
+
+        private void SetNoClientPathMode()
+        {
+            gStartGame.Visibility = Visibility.Hidden;
+            gBackgroundImage.Visibility = Visibility.Visible;
+            gNoClientPath.Visibility = Visibility.Visible;
+            gDownloadProgress.Visibility = Visibility.Hidden;
+
+            Settings.Default.gameFolder = "Не задано";
+            LoadSettings();
+        }
+
+        private void SetDownloadStatus(string status)
+        {
+
+            if(shadowlandsGame.IsDefault)
+            {
+                gNoClientPath.Visibility = Visibility.Hidden;
+                gStartGame.Visibility = Visibility.Hidden;
+                gDownloadProgress.Visibility = Visibility.Visible;
+            }
+            else if(Wotlk_Game.IsDefault)
+            {
+                gNoClientPathWotlk.Visibility = Visibility.Hidden;
+                gStartGameWotlk.Visibility = Visibility.Hidden;
+                gDownloadProgressWotlk.Visibility = Visibility.Visible;
+            }
+            
+            tblDownloadStatus.Text = status;
+        }
+
+        private void SetReadyMode(string info = null)
+        {
+            if(shadowlandsGame.IsDefault)
+            {
+                gStartGame.Visibility = Visibility.Visible;
+                gNoClientPath.Visibility = Visibility.Hidden;
+                gDownloadProgress.Visibility = Visibility.Hidden;
+
+            }
+            else if(Wotlk_Game.IsDefault)
+            {
+                gStartGameWotlk.Visibility = Visibility.Visible;
+                gNoClientPathWotlk.Visibility = Visibility.Hidden;
+                gDownloadProgressWotlk.Visibility = Visibility.Hidden;
+            }
+
+            if(info == null)
+                info = string.Empty;
+
+            gReadyBar.Visibility = !string.IsNullOrEmpty(info) ? Visibility.Visible : Visibility.Hidden;
+            gReadyBarWotlk.Visibility = !string.IsNullOrEmpty(info) ? Visibility.Visible : Visibility.Hidden;
+            
+            tblReadyStatus.Text = info ?? string.Empty;
+            tblReadyStatusWotlk.Text = info ?? string.Empty;
+        }
+
+        private void SetWotlkGame()
+        {
+            gBackgroundImage.Visibility = Visibility.Hidden;
+            gStartGame.Visibility = Visibility.Hidden;
+            gNoClientPath.Visibility = Visibility.Hidden;
+            gBackgroundImageWotlk.Visibility = Visibility.Visible;
+            gStartGameWotlk.Visibility = Visibility.Visible;
+
+
+            if((Settings.Default.gameFolderWotlk != null && Settings.Default.gameFolderWotlk.Equals("Не задано")) || Settings.Default.gameFolderWotlk.Equals("\\"))
+            {
+                
+                SetNoClientPathModeWotlk();
+            }
+
+            Wotlk_Game.IsDefault = true;
+            shadowlandsGame.IsDefault = false;
+        }
+
+        private void SetShadowladnsGame()
+        {
+            gStartGameWotlk.Visibility = Visibility.Hidden;
+            gBackgroundImageWotlk.Visibility = Visibility.Hidden;
+            gNoClientPathWotlk.Visibility = Visibility.Hidden;
+            gStartGame.Visibility = Visibility.Visible;
+            gBackgroundImage.Visibility = Visibility.Visible;
+
+
+
+            if((Settings.Default.gameFolder != null && Settings.Default.gameFolder.Equals("Не задано")) || Settings.Default.gameFolder.Equals("\\"))
+            {
+                
+                SetNoClientPathMode();
+            }
+
+
+            Wotlk_Game.IsDefault = false;
+            shadowlandsGame.IsDefault = true;
+        }
+
+        private bool CanDoIt()
+        {
+            if(anyDownloads)
+            {
+                System.Windows.MessageBox.Show("Не возможно выполнить во время процесса обновления!", "Ошибка запуска", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return false;
+            }
+            
+            return true;
+        }
+
+        private bool CreateTrayIcon()
+        {
+            bool success = false;
+            #region Создание иконки и контекстного меню в трее
+            if(TrayIcon == null)
+            {
+                TrayIcon = new NotifyIcon();
+                TrayIcon.Icon = Properties.Resources.appIcon;
+                TrayIcon.Text = "Teldadex Launcher";
+                TrayMenu = this.Resources["TrayMenu"] as ContextMenu;
+                TrayIcon.Click += (sender, e) =>
+                {
+                    if(((MouseEventArgs) e).Button == MouseButtons.Right)
+                    {
+                        TrayMenu.IsOpen = true;
+                        Activate();
+                    }
+                };
+
+                TrayIcon.DoubleClick += (sender, e) => { miShowMainWindow(sender, null); };
+
+                success = true;
+            }
+            else
+            {
+                success = true;
+            }
+
+
+            TrayIcon.Visible = true;
+            #endregion
+            return success;
+        }
+
+        private void CreateShortcut(string path)
+        {
+            CreateShortcut(path, Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
+        }
+
+        private void CreateShortcut(string originalFilePathAndName, string destinationSavePath)
+        {
+            string fileName = Path.GetFileNameWithoutExtension(originalFilePathAndName);
+
+            string sourceDirectory = Path.GetDirectoryName(originalFilePathAndName);
+            string savePath = Path.Combine(destinationSavePath, fileName + ".lnk");
+
+            WshShell shell = new WshShell();
+
+            IWshShortcut shortcut;
+            shortcut = shell.CreateShortcut(savePath) as IWshShortcut;
+            if(shortcut != null)
+            {
+                shortcut.TargetPath = originalFilePathAndName;
+                shortcut.WorkingDirectory = sourceDirectory;
+                shortcut.Save();
+            }
+        }
+
+
+
+        private void btnHDmodelsDisable_Click(object sender, RoutedEventArgs e)
+        {
+            var patchFileName = "patch-ruRU-7.mpq";
+            _gPath = Settings.Default.gameFolderWotlk;
+            File.Move(String.Format("{0}\\Data\\ruRU\\{1}", _gPath,patchFileName), String.Format("{0}\\Data\\ruRU\\{1}", _gPath, (patchFileName + ".HD")));
+            
+
+            btnHDmodelsDisable.Visibility = Visibility.Hidden;
+            btnHDmodelsEnable.Visibility = Visibility.Visible;
+
+            Settings.Default.isHD = false;
+            Settings.Default.Save();
+        }
+
+        private void btnHDmodelsEnable_Click(object sender, RoutedEventArgs e)
+        {
+            var patchFileName = "patch-ruRU-7.mpq";
+            _gPath = Settings.Default.gameFolderWotlk;
+            File.Move(String.Format("{0}\\Data\\ruRU\\{1}", _gPath, (patchFileName + ".HD")),String.Format("{0}\\Data\\ruRU\\{1}", _gPath,patchFileName));
+
+            btnHDmodelsDisable.Visibility = Visibility.Visible;
+            btnHDmodelsEnable.Visibility = Visibility.Hidden;
+
+            Settings.Default.isHD = true;
+            Settings.Default.Save();
+        }
+
+        private void btnClose_Click(object sender, RoutedEventArgs e)
+        {
+            Application.Current.Shutdown();
+        }
+
+        private void btnMin_Click(object sender, RoutedEventArgs e)
+        {
+            Settings.Default.Save();
+            this.WindowState = WindowState.Minimized;
+            this.ShowInTaskbar = false;
+        }
+
+        private void bHeader_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if(e.LeftButton != MouseButtonState.Pressed)
+                return;
+            this.DragMove();
+        }
+
+        private void btnConfigs_Click(object sender, RoutedEventArgs e)
+        {
+            if(gNews.Visibility == Visibility.Visible)
+            {
+                this.gNews.Visibility = Visibility.Hidden;
+                this.gSettings.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                this.gNews.Visibility = Visibility.Visible;
+                this.gSettings.Visibility = Visibility.Hidden;
+            }
+        }
+
+        private void btnWotlkRealm(object sender, RoutedEventArgs e)
+        {
+            gBackgroundImage.Visibility = Visibility.Hidden;
+            gStartGame.Visibility = Visibility.Hidden;
+            gNoClientPath.Visibility = Visibility.Hidden;
+            gBackgroundImageWotlk.Visibility = Visibility.Visible;
+            gStartGameWotlk.Visibility = Visibility.Visible;
+
+
+            if((Settings.Default.gameFolderWotlk != null && Settings.Default.gameFolderWotlk.Equals("Не задано")) || Settings.Default.gameFolderWotlk.Equals("\\"))
+            {
+                
+                SetNoClientPathModeWotlk();
+            }
+
+            Wotlk_Game.IsDefault = true;
+            shadowlandsGame.IsDefault = false;
+
+            Settings.Default.isShadowlands = false;
+            Settings.Default.Save();
+        }
+
+        private void btnSLRealm(object sender, RoutedEventArgs e)
+        {
+
+            gStartGameWotlk.Visibility = Visibility.Hidden;
+            gBackgroundImageWotlk.Visibility = Visibility.Hidden;
+            gNoClientPathWotlk.Visibility = Visibility.Hidden;
+            gStartGame.Visibility = Visibility.Visible;
+            gBackgroundImage.Visibility = Visibility.Visible;
+
+
+
+            if((Settings.Default.gameFolder != null && Settings.Default.gameFolder.Equals("Не задано")))
+            {
+                
+                SetNoClientPathMode();
+            }
+
+
+            Wotlk_Game.IsDefault = false;
+            shadowlandsGame.IsDefault = true;
+
+            Settings.Default.isShadowlands = true;
+            Settings.Default.Save();
+        }
+
+        private void btnDiscord_Click(object sender, RoutedEventArgs e)
+        {
+            Process.Start("https://discord.gg/INVITE_CODE");
+            micMenu.Visibility = Visibility.Hidden;
+            micMenuBorder.Visibility = Visibility.Hidden;
+        }
+        private void btnYoutube_Click(object sender, RoutedEventArgs e)
+        {
+            Process.Start("https://www.youtube.com/channel/CHANNEL_ID");
+            micMenu.Visibility = Visibility.Hidden;
+            micMenuBorder.Visibility = Visibility.Hidden;
+        }
+        private void btnVK_Click(object sender, RoutedEventArgs e)
+        {
+            Process.Start("https://vk.com/teldadexwow");
+            micMenu.Visibility = Visibility.Hidden;
+            micMenuBorder.Visibility = Visibility.Hidden;
+        }
+        
+
+        private void btnSite_Click(object sender, RoutedEventArgs e)
+        {
+            Process.Start("https://teldadex.example/");
+        }
+
+        private void btnMenu_Click(object sender, RoutedEventArgs e)
+        {
+            
+            if(micMenu.Visibility == Visibility.Visible)
+            {
+                micMenu.Visibility = Visibility.Hidden;
+                micMenuBorder.Visibility = Visibility.Hidden;
+            }
+            else
+            {
+                micMenu.Visibility = Visibility.Visible;
+                micMenuBorder.Visibility = Visibility.Visible;
+            }
+        }
+        
+        private void btnDownloadClient_ClickWotlk(object sender, RoutedEventArgs e)
+        {
+            var r = System.Windows.MessageBox.Show("Запустить torrent?", string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question);
+            if(r == MessageBoxResult.Yes)
+            {
+
+                try
+                {
+                    var tempPathTorrent = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Teldadex.torrent");
+                    using (var client = new WebClient
+                    {
+                        Proxy = null
+                    })
+                    {
+                        client.Headers.Add(HttpRequestHeader.UserAgent,LauncherConfigs.userAgent);
+                        client.Headers.Add("Upgrade-Insecure-Requests", "1");
+
+                        client.DownloadFile(LauncherConfigs.GameClientDownloadTorrentURL_wotlk, tempPathTorrent);
+                        Process.Start(tempPathTorrent);
+                    }
+                    
+                }
+                catch (Exception ex)
+                {
+                   System.Windows.MessageBox.Show(ex.ToString(), string.Empty, MessageBoxButton.OK, MessageBoxImage.Hand);
+                }
+            }
+            else
+            {
+                Process.Start("https://teldadex.example");
+            }
+        }
+
+        private void btnChooseFolder_ClickWotlk(object sender, RoutedEventArgs e)
+        {
+            if(!CanDoIt())
+                return;
+            ShowFolderDialogWotlk();
+        }
+
+        private void btnDownloadClient_Click(object sender, RoutedEventArgs e)
+        {
+            var r = System.Windows.MessageBox.Show("Запустить torrent?", string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question);
+            if(r == MessageBoxResult.Yes)
+            {
+
+                try
+                {
+                    var tempPathTorrent = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Teldadex.torrent");
+                    using (var client = new WebClient
+                    {
+                        Proxy = null
+                    })
+                    {
+                        client.Headers.Add(HttpRequestHeader.UserAgent,LauncherConfigs.userAgent);
+                        client.Headers.Add("Upgrade-Insecure-Requests", "1");
+
+                        client.DownloadFile(LauncherConfigs.GameClientDownloadTorrentURL_shadowlands, tempPathTorrent);
+                        Process.Start(tempPathTorrent);
+                    }
+                    
+                }
+                catch (Exception ex)
+                {
+                   System.Windows.MessageBox.Show(ex.ToString(), string.Empty, MessageBoxButton.OK, MessageBoxImage.Hand);
+                }
+            }
+            else
+            {
+                Process.Start("https://Teldadex.example");
+            }
+        }
+
+        private void btnChooseFolder_Click(object sender, RoutedEventArgs e)
+        {
+            if(!CanDoIt())
+                return;
+            ShowFolderDialog();
+        }
+
+        private void tblVersion_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            
+        }
+
+        private void btnDeletePatches_Click(object sender, RoutedEventArgs e)
+        {
+            if(!CanDoIt())
+                return;
+            var r = System.Windows.MessageBox.Show("Вы действительно хотите удалить все загруженные файлы сервера?", "Подтверждение удаления",
+                            MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
+
+                if(r == MessageBoxResult.Yes)
+                {
+                    DPatches();
+                }
+            
+        }
+
+        private void btnShowMyFolder_Click(object sender, RoutedEventArgs e)
+        {
+            Process.Start(AppDomain.CurrentDomain.BaseDirectory);
+        }
+
+        private void btnPlay_Click(object sender, RoutedEventArgs e)
+        {
+            Play();
+        }
+
+        #region This.Menu
+
+        private void miStartGame_click(object sender, RoutedEventArgs e)
+        {
+            Play();
+        }
+
+        private void miShowMainWindow(object sender, RoutedEventArgs e)
+        {
+            this.WindowState = WindowState.Normal;
+            this.ShowInTaskbar = true;
+        }
+
+        private void miClose_Click(object sender, RoutedEventArgs e)
+        {
+            TrayIcon.Visible = false;
+            Settings.Default.Save();
+            Application.Current.Shutdown();
+        }
+
+        #endregion
+
+        private class PatchFileInfo
+        {
+            public string Url { get; set; }
+            public string File { get; set; }
+            public string FileName { get; set; }
+            public string Md5Hash { get; set; }
+            public long FileBytes { get; set; }
+
+            public PatchFileInfo(string url, string file, string filename, long filebytes, string md5)
+            {
+                Url = url;
+                File = file;
+                FileBytes = filebytes;
+                FileName = filename;
+                Md5Hash = md5;
+            }
+        }
+    }
+}
