@@ -228,7 +228,7 @@ namespace JalleLor
 
         private bool IsDirectoryAcceptable(string path)
         {
-            if(File.Exists(Path.Combine(path,"\\Data\\ruRU\\realmlist.wtf")))
+            if(File.Exists(Path.Combine(path,"Data\\ruRU\\realmlist.wtf")))
             {
                 return true;
             }
@@ -575,7 +575,8 @@ namespace JalleLor
                 }
                 else if(item.ToLower().Contains("arctium wow client launcher.exe"))
                 {
-                    path = string.Format("{0}\\{1}", gP, item);
+                    path = string.Format("{0}\\{1}", gS, item);
+                    root = gS;
                 }
             }
 
@@ -878,6 +879,7 @@ namespace JalleLor
 
             percent = Convert.ToInt16((Convert.ToDouble(double.Parse(currentFileBytes.ToString(CultureInfo.InvariantCulture))) / 1024 / 1024) / (Convert.ToDouble(double.Parse(totalBytesToReceive.ToString(CultureInfo.InvariantCulture))) / 1024 / 1024 / 100));
             progress_file.Value = percent;
+            progress_file_wotlk.Value = percent;
             var speed = (long)(Convert.ToDouble(double.Parse(currentBytes2.ToString(CultureInfo.InvariantCulture))) / sw.Elapsed.TotalSeconds);
 
             var loadedStr = Utils.Utils.GetSize(currentBytes);
@@ -891,6 +893,7 @@ namespace JalleLor
             var percent2 = Convert.ToDouble(currentBytes2) / 1024 / ((Convert.ToDouble(currentBytes2) / 1024 / sw.Elapsed.TotalSeconds));
             
             tblDownloadProgress.Text = text + " (" + speedStr + "/с)";
+            tblDownloadProgressWotlk.Text = tblDownloadProgress.Text;
         }
 
         private void DownloadCompleted(bool visible, string fileName = null)
@@ -1062,6 +1065,7 @@ namespace JalleLor
             }
             
             tblDownloadStatus.Text = status;
+            tblDownloadStatusWotlk.Text = status;
         }
 
         private void SetReadyMode(string info = null)
