@@ -324,7 +324,6 @@ namespace JalleLor
 
             if(needToCopyMySelf)
             {
-                App.ReleaseMutex();
                 try
                 {
                     if(File.Exists(mPath))
@@ -342,10 +341,14 @@ namespace JalleLor
                     needToCopyMySelf = false;
                 }
 
-                CreateShortcut(mPath);
-                Process.Start(mPath);
-                DeleteMySelf();
-                Environment.Exit(0);
+                if(needToCopyMySelf)
+                {
+                    App.ReleaseMutex();
+                    CreateShortcut(mPath);
+                    Process.Start(mPath);
+                    DeleteMySelf();
+                    Environment.Exit(0);
+                }
             }
         }
 
@@ -545,6 +548,7 @@ namespace JalleLor
                 {
                 }
             }
+            r.Close();
         }
 
         private string SetPath(string item)
@@ -602,7 +606,7 @@ namespace JalleLor
             tblVersion.Text = "(Launcher ver. " + asmVersion + ")";
 
             SetReadyMode(null);
-            if(mv.Contains(asmVersion))
+            if(mv.Split(new[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Contains(asmVersion))
             {
                 if(LauncherConfigs.PatchDownloadURL_wotlk != string.Empty)
                 {
@@ -632,7 +636,6 @@ namespace JalleLor
 
         private void StartUpdate()
         {
-            App.ReleaseMutex();
             var fn = string.Format("LTeldadex-Update[{0}].exe", DateTime.Now.Second);
             var targetPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fn);
             using(var client = new WebClient
@@ -644,6 +647,12 @@ namespace JalleLor
                 client
                     .DownloadFileCompleted += delegate(object sender, AsyncCompletedEventArgs e)
                     {
+                        if(e.Error != null)
+                        {
+                            System.Windows.MessageBox.Show(e.Error.Message, "Ошибка обновления", MessageBoxButton.OK, MessageBoxImage.Hand);
+                            return;
+                        }
+                        App.ReleaseMutex();
                         Process.Start(targetPath,
                             "\"" + Process.GetCurrentProcess().MainModule.FileName + "\"");
                         Environment.Exit(0);
@@ -662,6 +671,12 @@ namespace JalleLor
 
         private void client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if(e.Error != null)
+            {
+                sw.Reset();
+                Dispatcher.Invoke(() => { SetReadyMode("Ошибка загрузки списка файлов: " + e.Error.Message); });
+                return;
+            }
             _length = File.ReadAllLines(tempPath).Length;
             using(var reader = new StreamReader(tempPath))
             {
@@ -751,7 +766,7 @@ namespace JalleLor
                         fileSize = file.Length;
                         currentFileBytes += fileSize;
                         currentBytes += fileSize;
-                        reqFTP.AddRange((int) fileSize);
+                        reqFTP.AddRange(fileSize);
                         appending = true;
                     }
 
@@ -764,7 +779,7 @@ namespace JalleLor
                     catch(WebException ex)
                     {
                         var resp = (HttpWebResponse) ex.Response;
-                        if(resp.StatusCode == HttpStatusCode.RequestedRangeNotSatisfiable)
+                        if(resp != null && resp.StatusCode == HttpStatusCode.RequestedRangeNotSatisfiable)
                         {
                             Dispatcher.Invoke(() => { SetDownloadStatus("Ошибка дозагрузки файла: " + pfi.FileName + ". Повтор..."); });
                             currentFileBytes -= fileSize;
@@ -781,55 +796,72 @@ namespace JalleLor
                             }
                             continue;
                         }
-                        throw;
+                        Dispatcher.Invoke(() => { SetDownloadStatus("Ошибка загрузки файла: " + pfi.FileName); });
+                        System.Windows.MessageBox.Show(ex.ToString(), "Ошибка загрузки файла!");
+                        break;
                     }
                 }
 
-                var responseStream = response.GetResponseStream();
-
-
-                using(var fileStream = appending
-                    ? new FileStream(fileName, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)
-                    : new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
+                if(response == null)
                 {
-                    var byteBuffer = new byte[1024 * 4];
-                    int bytesReceived;
+                    currentFileBytes = 0;
+                    continue;
+                }
 
-                    while((bytesReceived = responseStream.Read(byteBuffer, 0, byteBuffer.Length)) != 0)
+                try
+                {
+                    using(var responseStream = response.GetResponseStream())
+                    using(var fileStream = appending
+                        ? new FileStream(fileName, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)
+                        : new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
                     {
+                        var byteBuffer = new byte[1024 * 4];
+                        int bytesReceived;
 
-                        fileStream.Write(byteBuffer, 0, bytesReceived);
-
-                        try
+                        while((bytesReceived = responseStream.Read(byteBuffer, 0, byteBuffer.Length)) != 0)
                         {
-                            Dispatcher.Invoke(() => { UpdateProgressbar(0, bytesReceived, pfi.FileBytes); });
 
-                            if(Settings.Default.downloadSpeedLimit > 0)
+                            fileStream.Write(byteBuffer, 0, bytesReceived);
+
+                            try
                             {
-                                if(currentFileBytes2 * 1000 / sw.Elapsed.TotalMilliseconds > Settings.Default.downloadSpeedLimit)
-                                {
-                                    int delay = (int) ((currentFileBytes2 * 1000 / Settings.Default.downloadSpeedLimit) - sw.Elapsed.TotalMilliseconds);
+                                Dispatcher.Invoke(() => { UpdateProgressbar(0, bytesReceived, pfi.FileBytes); });
 
-                                    if(delay > 1)
+                                if(Settings.Default.downloadSpeedLimit > 0)
+                                {
+                                    if(currentFileBytes2 * 1000 / sw.Elapsed.TotalMilliseconds > Settings.Default.downloadSpeedLimit)
                                     {
-                                        try
+                                        int delay = (int) ((currentFileBytes2 * 1000 / Settings.Default.downloadSpeedLimit) - sw.Elapsed.TotalMilliseconds);
+
+                                        if(delay > 1)
                                         {
-                                            Thread.Sleep(delay);
-                                        }
-                                        catch(ThreadAbortException)
-                                        {
-                                            //Do nothing
+                                            try
+                                            {
+                                                Thread.Sleep(delay);
+                                            }
+                                            catch(ThreadAbortException)
+                                            {
+                                                //Do nothing
+                                            }
                                         }
                                     }
                                 }
                             }
+                            catch(Exception)
+                            {
+                            }
                         }
-                        catch(Exception)
-                        {
-                        }
-                    }
 
-                    fileStream.Close();
+                        fileStream.Close();
+                    }
+                }
+                catch(Exception ex)
+                {
+                    Dispatcher.Invoke(() => { SetDownloadStatus("Ошибка загрузки файла: " + pfi.FileName); });
+                    System.Windows.MessageBox.Show(ex.ToString(), "Ошибка загрузки файла!");
+                    currentFileBytes = 0;
+                    currentFileBytes2 = 0;
+                    continue;
                 }
                 _count++;
                 try
@@ -839,6 +871,7 @@ namespace JalleLor
                         File.SetAttributes(pfi.File, FileAttributes.Normal);
                         File.Delete(pfi.File);
                     }
+                    File.Move(fileName, pfi.File);
                 }
                 catch(Exception exc)
                 {
@@ -846,7 +879,6 @@ namespace JalleLor
                     System.Windows.MessageBox.Show(exc.ToString(), "Ошибка удаления старого файла!");
                 }
 
-                File.Move(fileName, pfi.File);
                 currentFileBytes = 0;
                 currentFileBytes2 = 0;
             }
@@ -922,7 +954,7 @@ namespace JalleLor
             {
                 while(true)
                 {
-                    Dispatcher.Invoke(LoadOnline);
+                    LoadOnline();
                     Thread.Sleep(30000);
                 }
                 // ReSharper disable once FunctionNeverReturns
@@ -937,7 +969,7 @@ namespace JalleLor
                 var z = Utils.Utils.GetHTTP(LauncherConfigs.GeneralOnlineURL);
                 if (z.Contains("online"))
                 {
-                    tblOnline.Text = "В игре: "+ (Utils.Utils.Between(z, "online\":", "}"));
+                    Dispatcher.Invoke(() => { tblOnline.Text = "В игре: "+ (Utils.Utils.Between(z, "online\":", "}")); });
                 }
                 else
                 {
@@ -947,7 +979,7 @@ namespace JalleLor
             }
             catch(Exception)
             {
-                tblOnline.Text = "В игре: неизвестно";
+                Dispatcher.Invoke(() => { tblOnline.Text = "В игре: неизвестно"; });
             }
 
         }
@@ -955,6 +987,7 @@ namespace JalleLor
         public void DPatches()
         { 
             _length = File.ReadAllLines(tempPath).Length;
+            var failed = false;
              
             using (StreamReader reader = new StreamReader(tempPath))
             {
@@ -968,9 +1001,10 @@ namespace JalleLor
                     }
                     catch
                     {
+                        failed = true;
                     }
                 }
-                System.Windows.MessageBox.Show("Все файлы успешно удалены", "Удаление файлов", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                System.Windows.MessageBox.Show(failed ? "Не все файлы удалось удалить" : "Все файлы успешно удалены", "Удаление файлов", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 if(Wotlk_Game.IsDefault)
                 {
                     SetNoClientPathModeWotlk();
@@ -1209,7 +1243,15 @@ namespace JalleLor
         {
             var patchFileName = "patch-ruRU-7.mpq";
             _gPath = Settings.Default.gameFolderWotlk;
-            File.Move(String.Format("{0}\\Data\\ruRU\\{1}", _gPath,patchFileName), String.Format("{0}\\Data\\ruRU\\{1}", _gPath, (patchFileName + ".HD")));
+            try
+            {
+                File.Move(String.Format("{0}\\Data\\ruRU\\{1}", _gPath,patchFileName), String.Format("{0}\\Data\\ruRU\\{1}", _gPath, (patchFileName + ".HD")));
+            }
+            catch(Exception ex)
+            {
+                System.Windows.MessageBox.Show(ex.Message);
+                return;
+            }
             
 
             btnHDmodelsDisable.Visibility = Visibility.Hidden;
@@ -1223,7 +1265,15 @@ namespace JalleLor
         {
             var patchFileName = "patch-ruRU-7.mpq";
             _gPath = Settings.Default.gameFolderWotlk;
-            File.Move(String.Format("{0}\\Data\\ruRU\\{1}", _gPath, (patchFileName + ".HD")),String.Format("{0}\\Data\\ruRU\\{1}", _gPath,patchFileName));
+            try
+            {
+                File.Move(String.Format("{0}\\Data\\ruRU\\{1}", _gPath, (patchFileName + ".HD")),String.Format("{0}\\Data\\ruRU\\{1}", _gPath,patchFileName));
+            }
+            catch(Exception ex)
+            {
+                System.Windows.MessageBox.Show(ex.Message);
+                return;
+            }
 
             btnHDmodelsDisable.Visibility = Visibility.Visible;
             btnHDmodelsEnable.Visibility = Visibility.Hidden;
