@@ -1018,8 +1018,8 @@ namespace JalleLor
 
         private void Play()
         {
-            string gameFolderWotlk = Settings.Default.gameFolder;
-            string gameFolder = Settings.Default.gameFolderWotlk;
+            string gameFolder = Settings.Default.gameFolder;
+            string gameFolderWotlk = Settings.Default.gameFolderWotlk;
 
             if(shadowlandsGame.IsDefault)
             {
@@ -1028,7 +1028,7 @@ namespace JalleLor
                     if(!CanDoIt())
                         return;
                     //Start Shadowlands
-                    Process.Start(String.Format("{0}\\{1}", gameFolderWotlk, LauncherConfigs.shadowlandsExe));
+                    Process.Start(String.Format("{0}\\{1}", gameFolder, LauncherConfigs.shadowlandsExe));
                 }
                 catch(Exception ex)
                 {
@@ -1045,7 +1045,7 @@ namespace JalleLor
                         return;
 
                     //Start wrath of lich king
-                    Process.Start(String.Format("{0}\\{1}", gameFolder, LauncherConfigs.wotlkExe));
+                    Process.Start(String.Format("{0}\\{1}", gameFolderWotlk, LauncherConfigs.wotlkExe));
 
                 }
                 catch(Exception ex)
