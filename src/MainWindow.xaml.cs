@@ -37,15 +37,15 @@ namespace JalleLor
         private int _count;
         private int _length;
         private string _gPath;
-        private string _pListUri;
-        private string _pListDel;
+        private string _patchListUrl;
+        private string _deleteListUrl;
         private Queue<PatchFileInfo> patchQueue = new Queue<PatchFileInfo>();
         public bool anyDownloads = false;
         private long totalBytes = (long) 0;
         private long currentBytes = (long) 0;
         private long currentFileBytes = (long) 0;
-        public long currentBytes2 = (long) 0;
-        public long currentFileBytes2 = (long) 0;
+        public long receivedBytes = (long) 0;
+        public long receivedFileBytes = (long) 0;
         private string tempPath = Path.GetTempFileName();
         public Stopwatch sw = new Stopwatch();
 
@@ -84,7 +84,7 @@ namespace JalleLor
             }
             else
             {
-                SetShadowladnsGame();
+                SetShadowlandsGame();
             }
 
             string mver = GetMyVersion();
@@ -260,12 +260,12 @@ namespace JalleLor
             {
                 if(IsDirectoryAcceptable(dlg.SelectedPath.ToString()))
                 {
-                    var choosenPath = dlg.SelectedPath.ToString();
+                    var chosenPath = dlg.SelectedPath.ToString();
 
-                    Settings.Default.gameFolderWotlk = choosenPath;
+                    Settings.Default.gameFolderWotlk = chosenPath;
                     Settings.Default.Save();
 
-                    CreateShortcut(Process.GetCurrentProcess().MainModule.FileName,choosenPath);
+                    CreateShortcut(Process.GetCurrentProcess().MainModule.FileName,chosenPath);
 
                     LoadSettings();
                     FileSyncWotlk();
@@ -291,12 +291,12 @@ namespace JalleLor
             {
                 if(IsDirectoryAcceptableShadowlands(dlg.SelectedPath.ToString()))
                 {
-                    var choosenPath = dlg.SelectedPath.ToString();
+                    var chosenPath = dlg.SelectedPath.ToString();
 
-                    Settings.Default.gameFolder = choosenPath;
+                    Settings.Default.gameFolder = chosenPath;
                     Settings.Default.Save();
 
-                    CreateShortcut(Process.GetCurrentProcess().MainModule.FileName,choosenPath);
+                    CreateShortcut(Process.GetCurrentProcess().MainModule.FileName,chosenPath);
 
                     LoadSettings();
                     FileSync();
@@ -385,8 +385,8 @@ namespace JalleLor
             _gPath = gPath;
             if(!Settings.Default.isShadowlands)
             {
-                _pListUri = LauncherConfigs.PatchDownloadURL_wotlk;
-                _pListDel = LauncherConfigs.PatchToDelete_wotlk;
+                _patchListUrl = LauncherConfigs.PatchDownloadURL_wotlk;
+                _deleteListUrl = LauncherConfigs.PatchToDelete_wotlk;
                 var realmPath = Path.Combine(gPath,"Data\\ruRU\\realmlist.wtf");
                 
 
@@ -401,7 +401,7 @@ namespace JalleLor
                 
                 try
                 {
-                    var z = Utils.Utils.GetHTTP(LauncherConfigs.realmlistURL_wotlk);
+                    var realmlist = Utils.Utils.GetHTTP(LauncherConfigs.realmlistURL_wotlk);
 
                     if(File.Exists(realmPath))
                     {
@@ -413,11 +413,11 @@ namespace JalleLor
                             File.SetAttributes(realmPath, rFileAttributes);
                         }
                         
-                        var sw = new StreamWriter(realmPath);
-                        sw.WriteLine(z);
+                        var writer = new StreamWriter(realmPath);
+                        writer.WriteLine(realmlist);
                             
-                        sw.Flush();
-                        sw.Close();
+                        writer.Flush();
+                        writer.Close();
                     }
                     
 
@@ -440,8 +440,8 @@ namespace JalleLor
             }
             else
             {
-               _pListUri = LauncherConfigs.PatchDownloadURL_shadowlands;
-               _pListDel = LauncherConfigs.PatchToDelete_shadowlands;
+               _patchListUrl = LauncherConfigs.PatchDownloadURL_shadowlands;
+               _deleteListUrl = LauncherConfigs.PatchToDelete_shadowlands;
 
                var configPath = Path.Combine(gPath,"_retail_\\WTF\\Config.WTF");
                
@@ -496,11 +496,11 @@ namespace JalleLor
             var configPath = Path.Combine(Settings.Default.gameFolder,"_retail_\\WTF\\Config.WTF");
             if(!File.Exists(configPath))
             {
-                var sw = new StreamWriter(configPath);
-                sw.WriteLine("SET portal \"logon.teldadex.example\"");
-                sw.WriteLine("SET textLocale \"ruRU\"");
-                sw.WriteLine("SET audioLocale \"ruRU\"");
-                sw.Close();
+                var writer = new StreamWriter(configPath);
+                writer.WriteLine("SET portal \"logon.teldadex.example\"");
+                writer.WriteLine("SET textLocale \"ruRU\"");
+                writer.WriteLine("SET audioLocale \"ruRU\"");
+                writer.Close();
 
             }
             else
@@ -511,38 +511,38 @@ namespace JalleLor
                 if(!s.Contains("SET portal \"logon.teldadex.example\""))
                 {
                     File.SetAttributes(configPath,FileAttributes.Normal);
-                    var sw = new StreamWriter(configPath);
+                    var writer = new StreamWriter(configPath);
                 
-                    sw.WriteLine("SET portal \"logon.teldadex.example\"");
-                    sw.WriteLine("SET textLocale \"ruRU\"");
-                    sw.WriteLine("SET audioLocale \"ruRU\"");
+                    writer.WriteLine("SET portal \"logon.teldadex.example\"");
+                    writer.WriteLine("SET textLocale \"ruRU\"");
+                    writer.WriteLine("SET audioLocale \"ruRU\"");
                 
-                    sw.Close();
+                    writer.Close();
                 }
                 else if(s[0] != "SET portal \"logon.teldadex.example\"")
                 {
                     File.SetAttributes(configPath,FileAttributes.Normal);
-                    var sw = new StreamWriter(configPath);
+                    var writer = new StreamWriter(configPath);
                 
-                    sw.WriteLine("SET portal \"logon.teldadex.example\"");
-                    sw.WriteLine("SET textLocale \"ruRU\"");
-                    sw.WriteLine("SET audioLocale \"ruRU\"");
+                    writer.WriteLine("SET portal \"logon.teldadex.example\"");
+                    writer.WriteLine("SET textLocale \"ruRU\"");
+                    writer.WriteLine("SET audioLocale \"ruRU\"");
                 
-                    sw.Close();
+                    writer.Close();
                 }
             }
         }
 
         private void DeleteOldPatches()
         {
-            var r = Utils.Utils.GetHTTPStreamReader(_pListDel);
+            var r = Utils.Utils.GetHTTPStreamReader(_deleteListUrl);
 
             while(r.ReadLine() is String line)
             {
                 try
                 {
-                    var fPah = SetPath(line);
-                    File.Delete(fPah);
+                    var filePath = SetPath(line);
+                    File.Delete(filePath);
                 }
                 catch(Exception)
                 {
@@ -553,34 +553,34 @@ namespace JalleLor
 
         private string SetPath(string item)
         {
-            var gP = Settings.Default.gameFolderWotlk;
-            var gS = Settings.Default.gameFolder;
-            var root = gP;
+            var wotlkFolder = Settings.Default.gameFolderWotlk;
+            var shadowlandsFolder = Settings.Default.gameFolder;
+            var root = wotlkFolder;
             string path;
             if(item.ToLower().Contains(".mpq") && item.Contains("-ruRU-"))
-                path = string.Format("{0}\\Data\\ruRU\\{1}", gP, item);
+                path = string.Format("{0}\\Data\\ruRU\\{1}", wotlkFolder, item);
             else
-                path = string.Format("{0}\\Data\\{1}", gP, item);
+                path = string.Format("{0}\\Data\\{1}", wotlkFolder, item);
             
 
             if(!Settings.Default.isShadowlands)
             {
                 if(item.ToLower().Contains(".exe"))
                 {
-                    path = string.Format("{0}\\{1}", gP, item);
+                    path = string.Format("{0}\\{1}", wotlkFolder, item);
                 }
             }
             else
             {
                 if(item.ToLower().Contains("wow.exe"))
                 {
-                    path = string.Format("{0}\\_retail_\\{1}", gS, item);
-                    root = gS;
+                    path = string.Format("{0}\\_retail_\\{1}", shadowlandsFolder, item);
+                    root = shadowlandsFolder;
                 }
                 else if(item.ToLower().Contains("arctium wow client launcher.exe"))
                 {
-                    path = string.Format("{0}\\{1}", gS, item);
-                    root = gS;
+                    path = string.Format("{0}\\{1}", shadowlandsFolder, item);
+                    root = shadowlandsFolder;
                 }
             }
 
@@ -601,12 +601,12 @@ namespace JalleLor
 
         private void AutoUpdate()
         {
-            var mv = Utils.Utils.GetHTTP(LauncherConfigs.launcherVersionUrl);
+            var serverVersions = Utils.Utils.GetHTTP(LauncherConfigs.launcherVersionUrl);
             var asmVersion = GetMyVersion();
             tblVersion.Text = "(Launcher ver. " + asmVersion + ")";
 
             SetReadyMode(null);
-            if(mv.Split(new[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Contains(asmVersion))
+            if(serverVersions.Split(new[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Contains(asmVersion))
             {
                 if(LauncherConfigs.PatchDownloadURL_wotlk != string.Empty)
                 {
@@ -665,7 +665,7 @@ namespace JalleLor
         {
             var cl = new WebClient();
             cl.DownloadFileCompleted += client_DownloadFileCompleted;
-            cl.DownloadFileAsync(new Uri(_pListUri), tempPath);
+            cl.DownloadFileAsync(new Uri(_patchListUrl), tempPath);
             sw.Start();
         }
 
@@ -684,21 +684,21 @@ namespace JalleLor
                 {
                     try
                     {
-                        var ex = line.Split(char.Parse("#"));
-                        var dir = SetPath(ex[1]);
+                        var parts = line.Split(char.Parse("#"));
+                        var filePath = SetPath(parts[1]);
 
-                        if(File.Exists(dir + ".HD"))
+                        if(File.Exists(filePath + ".HD"))
                             continue;
 
                         Dispatcher.Invoke(() =>
                         {
-                            SetDownloadStatus("Проверка файла: " + ex[1]);
+                            SetDownloadStatus("Проверка файла: " + parts[1]);
                         });
 
                         var needDlFile = true;
-                        if(File.Exists(dir))
+                        if(File.Exists(filePath))
                         {
-                            using(var f = new FileStream(dir, FileMode.Open, FileAccess.Read, FileShare.Read))
+                            using(var f = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
                             {
                                 var md5 = new MD5CryptoServiceProvider();
                                 var retVal = md5.ComputeHash(f);
@@ -709,7 +709,7 @@ namespace JalleLor
                                     sb.Append(t.ToString(("X2")));
                                 }
 
-                                if(ex[2] == sb.ToString())
+                                if(parts[2] == sb.ToString())
                                 {
                                     needDlFile = false;
                                     _count++;
@@ -719,11 +719,11 @@ namespace JalleLor
 
                         if(needDlFile)
                         {
-                            var f = new PatchFileInfo(ex[0].Split(char.Parse("Ø"))[0],
-                                dir, ex[1], Convert.ToInt64(ex[3]), ex[2]);
+                            var f = new PatchFileInfo(parts[0].Split(char.Parse("Ø"))[0],
+                                filePath, parts[1], Convert.ToInt64(parts[3]), parts[2]);
                             patchQueue.Enqueue(f);
 
-                            totalBytes += Convert.ToInt64(ex[3]);
+                            totalBytes += Convert.ToInt64(parts[3]);
                         }
                     }
                     catch(Exception ex)
@@ -745,7 +745,7 @@ namespace JalleLor
                 var fileName = string.Format("{0}.{1}.upd", pfi.File, pfi.Md5Hash);
 
                 HttpWebResponse response;
-                HttpWebRequest reqFTP;
+                HttpWebRequest request;
 
                 while(true)
                 {
@@ -757,23 +757,23 @@ namespace JalleLor
                     fileSize = 0;
 
                     appending = false;
-                    reqFTP = (HttpWebRequest) WebRequest.Create(pfi.Url);
-                    reqFTP.UserAgent = LauncherConfigs.userAgent;
-                    reqFTP.CookieContainer = new CookieContainer();
+                    request = (HttpWebRequest) WebRequest.Create(pfi.Url);
+                    request.UserAgent = LauncherConfigs.userAgent;
+                    request.CookieContainer = new CookieContainer();
                     if(File.Exists(fileName))
                     {
                         var file = new FileInfo(fileName);
                         fileSize = file.Length;
                         currentFileBytes += fileSize;
                         currentBytes += fileSize;
-                        reqFTP.AddRange(fileSize);
+                        request.AddRange(fileSize);
                         appending = true;
                     }
 
                     response = null;
                     try
                     {
-                        response = (HttpWebResponse) reqFTP.GetResponse();
+                        response = (HttpWebResponse) request.GetResponse();
                         break;
                     }
                     catch(WebException ex)
@@ -829,9 +829,9 @@ namespace JalleLor
 
                                 if(Settings.Default.downloadSpeedLimit > 0)
                                 {
-                                    if(currentFileBytes2 * 1000 / sw.Elapsed.TotalMilliseconds > Settings.Default.downloadSpeedLimit)
+                                    if(receivedFileBytes * 1000 / sw.Elapsed.TotalMilliseconds > Settings.Default.downloadSpeedLimit)
                                     {
-                                        int delay = (int) ((currentFileBytes2 * 1000 / Settings.Default.downloadSpeedLimit) - sw.Elapsed.TotalMilliseconds);
+                                        int delay = (int) ((receivedFileBytes * 1000 / Settings.Default.downloadSpeedLimit) - sw.Elapsed.TotalMilliseconds);
 
                                         if(delay > 1)
                                         {
@@ -860,7 +860,7 @@ namespace JalleLor
                     Dispatcher.Invoke(() => { SetDownloadStatus("Ошибка загрузки файла: " + pfi.FileName); });
                     System.Windows.MessageBox.Show(ex.ToString(), "Ошибка загрузки файла!");
                     currentFileBytes = 0;
-                    currentFileBytes2 = 0;
+                    receivedFileBytes = 0;
                     continue;
                 }
                 _count++;
@@ -880,7 +880,7 @@ namespace JalleLor
                 }
 
                 currentFileBytes = 0;
-                currentFileBytes2 = 0;
+                receivedFileBytes = 0;
             }
 
             Dispatcher.Invoke(() =>
@@ -895,24 +895,24 @@ namespace JalleLor
 
             // Delete UPD files
 
-            var _dir = new System.IO.DirectoryInfo(_gPath);
+            var gameDir = new System.IO.DirectoryInfo(_gPath);
             
-            _dir.GetFiles("*.upd", SearchOption.AllDirectories).ToList().ForEach(file => System.IO.File.SetAttributes(file.FullName, FileAttributes.Normal));
-            _dir.GetFiles("*.upd", SearchOption.AllDirectories).ToList().ForEach(file => file.Delete());
+            gameDir.GetFiles("*.upd", SearchOption.AllDirectories).ToList().ForEach(file => System.IO.File.SetAttributes(file.FullName, FileAttributes.Normal));
+            gameDir.GetFiles("*.upd", SearchOption.AllDirectories).ToList().ForEach(file => file.Delete());
         }
 
         private void UpdateProgressbar(int percent, long bytesReceived, long totalBytesToReceive)
         {
             currentBytes += bytesReceived;
-            currentBytes2 += bytesReceived;
+            receivedBytes += bytesReceived;
             currentFileBytes += bytesReceived;
-            currentFileBytes2 += bytesReceived;
+            receivedFileBytes += bytesReceived;
             var percentage = Convert.ToInt16((Convert.ToDouble(double.Parse(currentBytes.ToString(CultureInfo.InvariantCulture))) / 1024 / 1024) / (Convert.ToDouble(double.Parse(totalBytes.ToString(CultureInfo.InvariantCulture))) / 1024 / 1024 / 100));
 
             percent = Convert.ToInt16((Convert.ToDouble(double.Parse(currentFileBytes.ToString(CultureInfo.InvariantCulture))) / 1024 / 1024) / (Convert.ToDouble(double.Parse(totalBytesToReceive.ToString(CultureInfo.InvariantCulture))) / 1024 / 1024 / 100));
             progress_file.Value = percent;
             progress_file_wotlk.Value = percent;
-            var speed = (long)(Convert.ToDouble(double.Parse(currentBytes2.ToString(CultureInfo.InvariantCulture))) / sw.Elapsed.TotalSeconds);
+            var speed = (long)(Convert.ToDouble(double.Parse(receivedBytes.ToString(CultureInfo.InvariantCulture))) / sw.Elapsed.TotalSeconds);
 
             var loadedStr = Utils.Utils.GetSize(currentBytes);
             var totalStr = Utils.Utils.GetSize(totalBytes);
@@ -921,8 +921,8 @@ namespace JalleLor
             var text = "Загружено (" + _count + "/" + _length + ") : " + loadedStr + "  /  " + totalStr;
 
 
-            var seconds = Convert.ToDouble((totalBytes - (currentBytes - currentBytes2))) / 1024 / ((Convert.ToDouble(currentBytes2) / 1024 / sw.Elapsed.TotalSeconds));
-            var percent2 = Convert.ToDouble(currentBytes2) / 1024 / ((Convert.ToDouble(currentBytes2) / 1024 / sw.Elapsed.TotalSeconds));
+            var seconds = Convert.ToDouble((totalBytes - (currentBytes - receivedBytes))) / 1024 / ((Convert.ToDouble(receivedBytes) / 1024 / sw.Elapsed.TotalSeconds));
+            var percent2 = Convert.ToDouble(receivedBytes) / 1024 / ((Convert.ToDouble(receivedBytes) / 1024 / sw.Elapsed.TotalSeconds));
             
             tblDownloadProgress.Text = text + " (" + speedStr + "/с)";
             tblDownloadProgressWotlk.Text = tblDownloadProgress.Text;
@@ -966,10 +966,10 @@ namespace JalleLor
         {
             try
             {
-                var z = Utils.Utils.GetHTTP(LauncherConfigs.GeneralOnlineURL);
-                if (z.Contains("online"))
+                var onlineData = Utils.Utils.GetHTTP(LauncherConfigs.GeneralOnlineURL);
+                if (onlineData.Contains("online"))
                 {
-                    Dispatcher.Invoke(() => { tblOnline.Text = "В игре: "+ (Utils.Utils.Between(z, "online\":", "}")); });
+                    Dispatcher.Invoke(() => { tblOnline.Text = "В игре: "+ (Utils.Utils.Between(onlineData, "online\":", "}")); });
                 }
                 else
                 {
@@ -984,7 +984,7 @@ namespace JalleLor
 
         }
 
-        public void DPatches()
+        public void DeletePatches()
         { 
             _length = File.ReadAllLines(tempPath).Length;
             var failed = false;
@@ -993,11 +993,11 @@ namespace JalleLor
             {
                 while(reader.ReadLine() is String line)
                 {
-                    var ex = line.Split(char.Parse("#"));
+                    var parts = line.Split(char.Parse("#"));
                     try
                     {
-                        var dir = SetPath(ex[1]);
-                        File.Delete(dir);
+                        var filePath = SetPath(parts[1]);
+                        File.Delete(filePath);
                     }
                     catch
                     {
@@ -1147,7 +1147,7 @@ namespace JalleLor
             shadowlandsGame.IsDefault = false;
         }
 
-        private void SetShadowladnsGame()
+        private void SetShadowlandsGame()
         {
             gStartGameWotlk.Visibility = Visibility.Hidden;
             gBackgroundImageWotlk.Visibility = Visibility.Hidden;
@@ -1496,7 +1496,7 @@ namespace JalleLor
 
                 if(r == MessageBoxResult.Yes)
                 {
-                    DPatches();
+                    DeletePatches();
                 }
             
         }

@@ -20,9 +20,9 @@ namespace JalleLor
                 var lines = Utils.Utils.GetHTTP(url).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach(var line in lines)
                 {
-                    var ex = line.Split(char.Parse("#"));
-                    var link = ex[1];
-                    var item = new TextBlock { Text = ex[0], Cursor = Cursors.Hand };
+                    var parts = line.Split(char.Parse("#"));
+                    var link = parts[1];
+                    var item = new TextBlock { Text = parts[0], Cursor = Cursors.Hand };
                     item.MouseDown += (sender, e) => Process.Start(link);
                     spNews.Children.Add(item);
                 }
