@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -41,11 +40,11 @@ namespace JalleLor
         private string _deleteListUrl;
         private Queue<PatchFileInfo> patchQueue = new Queue<PatchFileInfo>();
         public bool anyDownloads = false;
-        private long totalBytes = (long) 0;
-        private long currentBytes = (long) 0;
-        private long currentFileBytes = (long) 0;
-        public long receivedBytes = (long) 0;
-        public long receivedFileBytes = (long) 0;
+        private long totalBytes = 0;
+        private long currentBytes = 0;
+        private long currentFileBytes = 0;
+        public long receivedBytes = 0;
+        public long receivedFileBytes = 0;
         private string tempPath = Path.GetTempFileName();
         public Stopwatch sw = new Stopwatch();
 
@@ -258,9 +257,9 @@ namespace JalleLor
             };
             if(dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                if(IsDirectoryAcceptable(dlg.SelectedPath.ToString()))
+                if(IsDirectoryAcceptable(dlg.SelectedPath))
                 {
-                    var chosenPath = dlg.SelectedPath.ToString();
+                    var chosenPath = dlg.SelectedPath;
 
                     Settings.Default.gameFolderWotlk = chosenPath;
                     Settings.Default.Save();
@@ -289,9 +288,9 @@ namespace JalleLor
             };
             if(dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                if(IsDirectoryAcceptableShadowlands(dlg.SelectedPath.ToString()))
+                if(IsDirectoryAcceptableShadowlands(dlg.SelectedPath))
                 {
-                    var chosenPath = dlg.SelectedPath.ToString();
+                    var chosenPath = dlg.SelectedPath;
 
                     Settings.Default.gameFolder = chosenPath;
                     Settings.Default.Save();
@@ -465,7 +464,7 @@ namespace JalleLor
                     }
                     else
                     {
-                        var s = File.ReadLines(configPath).Skip(0).Take(1).ToArray();
+                        var s = File.ReadLines(configPath).Take(1).ToArray();
 
                         if(!s.Contains("SET portal \"logon.teldadex.example\""))
                         {
@@ -505,7 +504,7 @@ namespace JalleLor
             }
             else
             {
-                var s = File.ReadLines(configPath).Skip(0).Take(1).ToArray();
+                var s = File.ReadLines(configPath).Take(1).ToArray();
                 
 
                 if(!s.Contains("SET portal \"logon.teldadex.example\""))
@@ -684,7 +683,7 @@ namespace JalleLor
                 {
                     try
                     {
-                        var parts = line.Split(char.Parse("#"));
+                        var parts = line.Split('#');
                         var filePath = SetPath(parts[1]);
 
                         if(File.Exists(filePath + ".HD"))
@@ -706,7 +705,7 @@ namespace JalleLor
                                 var sb = new StringBuilder();
                                 foreach(var t in retVal)
                                 {
-                                    sb.Append(t.ToString(("X2")));
+                                    sb.Append(t.ToString("X2"));
                                 }
 
                                 if(parts[2] == sb.ToString())
@@ -719,7 +718,7 @@ namespace JalleLor
 
                         if(needDlFile)
                         {
-                            var f = new PatchFileInfo(parts[0].Split(char.Parse("Ø"))[0],
+                            var f = new PatchFileInfo(parts[0].Split('Ø')[0],
                                 filePath, parts[1], Convert.ToInt64(parts[3]), parts[2]);
                             patchQueue.Enqueue(f);
 
@@ -895,9 +894,9 @@ namespace JalleLor
 
             // Delete UPD files
 
-            var gameDir = new System.IO.DirectoryInfo(_gPath);
+            var gameDir = new DirectoryInfo(_gPath);
             
-            gameDir.GetFiles("*.upd", SearchOption.AllDirectories).ToList().ForEach(file => System.IO.File.SetAttributes(file.FullName, FileAttributes.Normal));
+            gameDir.GetFiles("*.upd", SearchOption.AllDirectories).ToList().ForEach(file => File.SetAttributes(file.FullName, FileAttributes.Normal));
             gameDir.GetFiles("*.upd", SearchOption.AllDirectories).ToList().ForEach(file => file.Delete());
         }
 
@@ -907,12 +906,10 @@ namespace JalleLor
             receivedBytes += bytesReceived;
             currentFileBytes += bytesReceived;
             receivedFileBytes += bytesReceived;
-            var percentage = Convert.ToInt16((Convert.ToDouble(double.Parse(currentBytes.ToString(CultureInfo.InvariantCulture))) / 1024 / 1024) / (Convert.ToDouble(double.Parse(totalBytes.ToString(CultureInfo.InvariantCulture))) / 1024 / 1024 / 100));
-
-            percent = Convert.ToInt16((Convert.ToDouble(double.Parse(currentFileBytes.ToString(CultureInfo.InvariantCulture))) / 1024 / 1024) / (Convert.ToDouble(double.Parse(totalBytesToReceive.ToString(CultureInfo.InvariantCulture))) / 1024 / 1024 / 100));
+            percent = Convert.ToInt16(((double) currentFileBytes / 1024 / 1024) / ((double) totalBytesToReceive / 1024 / 1024 / 100));
             progress_file.Value = percent;
             progress_file_wotlk.Value = percent;
-            var speed = (long)(Convert.ToDouble(double.Parse(receivedBytes.ToString(CultureInfo.InvariantCulture))) / sw.Elapsed.TotalSeconds);
+            var speed = (long) (receivedBytes / sw.Elapsed.TotalSeconds);
 
             var loadedStr = Utils.Utils.GetSize(currentBytes);
             var totalStr = Utils.Utils.GetSize(totalBytes);
@@ -920,10 +917,6 @@ namespace JalleLor
 
             var text = "Загружено (" + _count + "/" + _length + ") : " + loadedStr + "  /  " + totalStr;
 
-
-            var seconds = Convert.ToDouble((totalBytes - (currentBytes - receivedBytes))) / 1024 / ((Convert.ToDouble(receivedBytes) / 1024 / sw.Elapsed.TotalSeconds));
-            var percent2 = Convert.ToDouble(receivedBytes) / 1024 / ((Convert.ToDouble(receivedBytes) / 1024 / sw.Elapsed.TotalSeconds));
-            
             tblDownloadProgress.Text = text + " (" + speedStr + "/с)";
             tblDownloadProgressWotlk.Text = tblDownloadProgress.Text;
         }
@@ -969,7 +962,7 @@ namespace JalleLor
                 var onlineData = Utils.Utils.GetHTTP(LauncherConfigs.GeneralOnlineURL);
                 if (onlineData.Contains("online"))
                 {
-                    Dispatcher.Invoke(() => { tblOnline.Text = "В игре: "+ (Utils.Utils.Between(onlineData, "online\":", "}")); });
+                    Dispatcher.Invoke(() => { tblOnline.Text = "В игре: "+ Utils.Utils.Between(onlineData, "online\":", "}"); });
                 }
                 else
                 {
@@ -993,7 +986,7 @@ namespace JalleLor
             {
                 while(reader.ReadLine() is String line)
                 {
-                    var parts = line.Split(char.Parse("#"));
+                    var parts = line.Split('#');
                     try
                     {
                         var filePath = SetPath(parts[1]);

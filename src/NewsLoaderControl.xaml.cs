@@ -20,7 +20,7 @@ namespace JalleLor
                 var lines = Utils.Utils.GetHTTP(url).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach(var line in lines)
                 {
-                    var parts = line.Split(char.Parse("#"));
+                    var parts = line.Split('#');
                     var link = parts[1];
                     var item = new TextBlock { Text = parts[0], Cursor = Cursors.Hand };
                     item.MouseDown += (sender, e) => Process.Start(link);
