@@ -86,8 +86,8 @@ namespace JalleLor
                 SetShadowlandsGame();
             }
 
-            string mver = GetMyVersion();
-            tblVersion.Text = "(Launcher ver. " + mver + ")";
+            string myVersion = GetMyVersion();
+            tblVersion.Text = "(Launcher ver. " + myVersion + ")";
 
             
 
@@ -312,11 +312,11 @@ namespace JalleLor
 
         private void ToMyDirectory()
         {
-            var mPath = string.Format("{0}\\Teldadex\\{1}", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), LauncherConfigs.launcherExe);
+            var myPath = string.Format("{0}\\Teldadex\\{1}", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), LauncherConfigs.launcherExe);
             
             var needToCopyMySelf = true;
 
-            if(Process.GetCurrentProcess().MainModule.FileName == mPath)
+            if(Process.GetCurrentProcess().MainModule.FileName == myPath)
             {
                 needToCopyMySelf = false;
             }
@@ -325,11 +325,11 @@ namespace JalleLor
             {
                 try
                 {
-                    if(File.Exists(mPath))
+                    if(File.Exists(myPath))
                     {
-                        File.SetAttributes(mPath, FileAttributes.Normal);
+                        File.SetAttributes(myPath, FileAttributes.Normal);
                     }
-                    File.Copy(Process.GetCurrentProcess().MainModule.FileName, mPath, true);
+                    File.Copy(Process.GetCurrentProcess().MainModule.FileName, myPath, true);
                 
                    
                 }
@@ -343,8 +343,8 @@ namespace JalleLor
                 if(needToCopyMySelf)
                 {
                     App.ReleaseMutex();
-                    CreateShortcut(mPath);
-                    Process.Start(mPath);
+                    CreateShortcut(myPath);
+                    Process.Start(myPath);
                     DeleteMySelf();
                     Environment.Exit(0);
                 }
@@ -464,9 +464,9 @@ namespace JalleLor
                     }
                     else
                     {
-                        var s = File.ReadLines(configPath).Take(1).ToArray();
+                        var firstLine = File.ReadLines(configPath).Take(1).ToArray();
 
-                        if(!s.Contains("SET portal \"logon.teldadex.example\""))
+                        if(!firstLine.Contains("SET portal \"logon.teldadex.example\""))
                         {
                             InstallConfigShadowlands();
                         }
@@ -504,10 +504,10 @@ namespace JalleLor
             }
             else
             {
-                var s = File.ReadLines(configPath).Take(1).ToArray();
+                var firstLine = File.ReadLines(configPath).Take(1).ToArray();
                 
 
-                if(!s.Contains("SET portal \"logon.teldadex.example\""))
+                if(!firstLine.Contains("SET portal \"logon.teldadex.example\""))
                 {
                     File.SetAttributes(configPath,FileAttributes.Normal);
                     var writer = new StreamWriter(configPath);
@@ -518,7 +518,7 @@ namespace JalleLor
                 
                     writer.Close();
                 }
-                else if(s[0] != "SET portal \"logon.teldadex.example\"")
+                else if(firstLine[0] != "SET portal \"logon.teldadex.example\"")
                 {
                     File.SetAttributes(configPath,FileAttributes.Normal);
                     var writer = new StreamWriter(configPath);
@@ -534,9 +534,9 @@ namespace JalleLor
 
         private void DeleteOldPatches()
         {
-            var r = Utils.Utils.GetHTTPStreamReader(_deleteListUrl);
+            var reader = Utils.Utils.GetHTTPStreamReader(_deleteListUrl);
 
-            while(r.ReadLine() is String line)
+            while(reader.ReadLine() is String line)
             {
                 try
                 {
@@ -547,7 +547,7 @@ namespace JalleLor
                 {
                 }
             }
-            r.Close();
+            reader.Close();
         }
 
         private string SetPath(string item)

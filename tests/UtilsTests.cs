@@ -50,8 +50,8 @@ namespace JalleLor.Tests
         {
             using(var server = new OneShotServer(200, "{\"online\":42}"))
             {
-                var z = Utils.Utils.GetHTTP(server.Url);
-                Assert.Equal("42", Utils.Utils.Between(z, "online\":", "}"));
+                var onlineData = Utils.Utils.GetHTTP(server.Url);
+                Assert.Equal("42", Utils.Utils.Between(onlineData, "online\":", "}"));
                 Assert.Equal(LauncherConfigs.userAgent, server.UserAgent);
             }
         }
@@ -70,9 +70,9 @@ namespace JalleLor.Tests
         {
             using(var server = new OneShotServer(200, "patch-ruRU-4.mpq\r\npatch-5.mpq\n"))
             {
-                var r = Utils.Utils.GetHTTPStreamReader(server.Url);
+                var reader = Utils.Utils.GetHTTPStreamReader(server.Url);
                 var lines = new List<string>();
-                while(r.ReadLine() is String line)
+                while(reader.ReadLine() is String line)
                 {
                     lines.Add(line);
                 }
